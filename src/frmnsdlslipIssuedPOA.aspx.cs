@@ -182,7 +182,7 @@ public class management_frmnsdlslipIssuedPOA : System.Web.UI.Page
                 if (e.Criteria != null)
                 {
                     filter = e.Criteria.ToString().Split(']')[1];
-                    BindFilteredGrid(segment, "(" + SlipTypeCases + " end)" + filter + " AND DpSlipsIssued_SlipType=99");
+                    BindFilteredGrid(segment, "(" + SlipTypeCases + " when DpSlipsIssued_SlipType=99 then 'Combined Instruction Slips (POA)' end)" + filter + " AND DpSlipsIssued_SlipType=99");
                 }
                 e.Criteria = null;
             }
