@@ -4,7 +4,6 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD RUN=/tmp/crm-run PGBIN=/usr/lib/postgresql/15/bin
-export MONO_IOMAP=all
 mkdir -p $RUN /tmp/crm-aspnet /tmp/crm-sqlfiles src/Documents
 chmod 777 /tmp/crm-sqlfiles
 for p in $RUN/*.pid; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; done
@@ -14,8 +13,8 @@ PSQL="psql -h 127.0.0.1 -p 5433 -U postgres -q"
 if [ -z "$($PSQL -tAc "select 1 from pg_database where datname = 'crm'")" ]; then
     $PSQL -c "create database crm" && $PSQL -d crm -v ON_ERROR_STOP=1 -f db/schema.sql
 fi
-dotnet build stubs/SqlServer -o $RUN/tds -v q -nologo | grep -E "error|rror\(s\)" || true
-dotnet build src -v q -nologo | grep -E "error|rror\(s\)" || true
+dotnet build stubs/SqlServer -o $RUN/tds -nologo > $RUN/build.log || { cat $RUN/build.log; exit 1; }
+dotnet build src -nologo > $RUN/build.log || { cat $RUN/build.log; exit 1; }
 (TDS_PORT=14330 nohup dotnet $RUN/tds/SqlServer.dll > $RUN/tds.log 2>&1 & echo $! > $RUN/tds.pid)
 (nohup fastcgi-mono-server4 /applications=/:$ROOT/src/ /socket=tcp:127.0.0.1:9000 > $RUN/fastcgi.log 2>&1 & echo $! > $RUN/fastcgi.pid)
 sed -e "s#@RUN@#$RUN#g" -e "s#@SRC@#$ROOT/src#g" host/nginx.conf > $RUN/nginx.conf
