@@ -145,7 +145,7 @@ public class JobTests
     }
 
     [Fact]
-    public void OrbisReconciliationWithNothingToShowSaysSo()
+    public void OrbisReconciliationReportsNothingToShowAndFailures()
     {
         var site = Site.SignedIn(out int user);
         TradesOnRecord(user);
@@ -153,6 +153,8 @@ public class JobTests
         site.Post("management_Reco_OrbisTrades.aspx", Form("BtnGenerate", "Generate"), ("OFDSelectFile", "orbis.csv",
             OrbisHeader + "C1,NIFTY,2026-12-31,B,50,24000.5\nC1,NIFTY,2026-12-31,S,25,24100\nC2,BANKNIFTY,2026-12-31,B,15,51000\n"));
         Assert.Contains("No records found!!", site.Html);
+        site.Post("management_Reco_OrbisTrades.aspx", Form("BtnGenerate", "Generate"), ("OFDSelectFile", "orbis.csv", OrbisHeader + "C1,NIFTY,2026-12-31,B,many,1\n"));
+        Assert.Matches("invalid input syntax for type integer: \"many\".*<br>Error Generating. Please try again", site.Html);
     }
 
     // Two POA slip books and one other slip on a new NSDL DP; returns the DP and the first book's slip number base.
