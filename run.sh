@@ -19,5 +19,5 @@ dotnet build src -nologo > $RUN/build.log || { cat $RUN/build.log; exit 1; }
 (nohup fastcgi-mono-server4 /applications=/:$ROOT/src/ /socket=tcp:127.0.0.1:9000 > $RUN/fastcgi.log 2>&1 & echo $! > $RUN/fastcgi.pid)
 sed -e "s#@RUN@#$RUN#g" -e "s#@SRC@#$ROOT/src#g" host/nginx.conf > $RUN/nginx.conf
 nginx -c $RUN/nginx.conf
-for i in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:8080/signin.axd && break; sleep 1; done
+for i in $(seq 90); do curl -sf -o /dev/null http://127.0.0.1:8080/signin.axd && break; [ $i = 90 ] && { cat $RUN/fastcgi.log; exit 1; }; sleep 1; done
 echo "Site running: open http://127.0.0.1:8080/signin.axd?user=1&ReturnUrl=frmProductDetails.aspx"

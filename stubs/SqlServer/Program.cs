@@ -48,7 +48,7 @@ class TdsSession
                 Send(o.ToArray());
             }
         }
-        catch (Exception e) when (e is IOException || e is EndOfStreamException) { }
+        catch (IOException) { }
         finally { client.Close(); db?.Dispose(); }
     }
 
@@ -206,11 +206,11 @@ class TdsSession
             }
             w.Write(o.ToArray());
         }
-        catch (Exception e) when (e is not IOException)
+        catch (Exception e)
         {
             if (e is not PostgresException) { db?.Dispose(); db = null; }
             string msg = e is PostgresException pe ? pe.MessageText : e.Message;
-            w.Write((byte)0xAA); w.Write((ushort)(27 + msg.Length * 2 + 10 * 2));
+            w.Write((byte)0xAA); w.Write((ushort)(14 + (msg.Length + "PostgreSQL".Length) * 2));
             w.Write(50000); w.Write((byte)1); w.Write((byte)16);
             w.Write((ushort)msg.Length); w.Write(Encoding.Unicode.GetBytes(msg));
             BVarChar(w, "PostgreSQL"); BVarChar(w, ""); w.Write(1);
