@@ -29,7 +29,7 @@ public partial class management_NselSpotDematTransactionImport : System.Web.UI.P
         if (!IsPostBack)
         {
 
-            Page.ClientScript.RegisterStartupScript(GetType(), "JScript", "<script language='javascript'>Page_Load('" + Session["ExchangeSegmentID"].ToString() + "');</script>");
+            Page.ClientScript.RegisterStartupScript(GetType(), "JScript", "<script language='javascript'>Page_Load('" + Convert.ToString(Session["ExchangeSegmentID"]) + "');</script>");
            
         }
     }
@@ -98,7 +98,7 @@ public partial class management_NselSpotDematTransactionImport : System.Web.UI.P
         {
            
             string FileName = Path.GetFileName(FileUpload1.PostedFile.FileName);
-            UploadPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
+            UploadPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + Path.ChangeExtension(FileName, ".csv"));
             FileUpload1.PostedFile.SaveAs(UploadPath);
             path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
             File.Copy(UploadPath, path, true);

@@ -61,7 +61,7 @@ public partial class management_frmImportNsdlCalendar : System.Web.UI.Page
             cur_datetime = oDBEngine.GetDate().ToString();
             string strData;
             FileName = Path.GetFileName(FileUpload1.PostedFile.FileName);
-            string sUploadPath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSV"], FileName);
+            string sUploadPath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSV"], System.IO.Path.ChangeExtension(FileName, ".csv"));
             FileUpload1.SaveAs(MapPath(sUploadPath));
             System.IO.FileInfo f = new System.IO.FileInfo(MapPath(sUploadPath));
             string sUploadPath2 = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);

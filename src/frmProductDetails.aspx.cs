@@ -150,14 +150,14 @@ public partial class management_frmProductDetails : System.Web.UI.Page
                 script2 += "</script>";
                 if (Session["SalesVisitID"] != null)
                 {
-                    string script4 = "<script language='javascript'>saveAddressString('" + str + "')</script>";
+                    string script4 = "<script language='javascript'>saveAddressString('" + HttpUtility.JavaScriptStringEncode(str) + "')</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "scr", script4);
-                    string script5 = "<script language='javascript'>saveAddressString123('" + str + "')</script>";
+                    string script5 = "<script language='javascript'>saveAddressString123('" + HttpUtility.JavaScriptStringEncode(str) + "')</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "scr1", script5);
                 }
                 else
                 {
-                    string script1 = "<script language='javascript'>saveAddressString('" + str + "')</script>";
+                    string script1 = "<script language='javascript'>saveAddressString('" + HttpUtility.JavaScriptStringEncode(str) + "')</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "scr", script1);
                 }
             }
@@ -304,7 +304,7 @@ public partial class management_frmProductDetails : System.Web.UI.Page
                     #region Script
                     string script = "";
                     script += "<script language='javascript'>";
-                    script += "CallDhtlForms('UPDATE','id=" + lblProdId.Text + "&ProductType=" + lblProductType.Text + "&ProductAmount=" + lblProductAmount.Text + "&prod=" + lblProduct.Text + "&Comp=" + lblCompany.Text + "&CompID=" + lblCompanyID.Text + "&PID=" + lblIntPID.Text + "')";
+                    script += "CallDhtlForms('UPDATE','" + HttpUtility.JavaScriptStringEncode("id=" + lblProdId.Text + "&ProductType=" + lblProductType.Text + "&ProductAmount=" + lblProductAmount.Text + "&prod=" + lblProduct.Text + "&Comp=" + lblCompany.Text + "&CompID=" + lblCompanyID.Text + "&PID=" + lblIntPID.Text) + "')";
 
                     script += "</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "Jscript", script);

@@ -33,14 +33,14 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
     private string date;
     private string isin;
     private string settlementId;
-    static string path;
-    static string path1;
-    static string FileName;
-    static string s;
-    static string pathHolding;
-    static string pathRemat;
-    static string time;
-    static string cannotParse;
+    string path;
+    string path1;
+    string FileName;
+    string s;
+    string pathHolding;
+    string pathRemat;
+    string time;
+    string cannotParse;
     protected void Page_PreInit(object sender, EventArgs e)
     {
         if (!IsPostBack)
@@ -87,7 +87,7 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
                 TransctionDescription td = new TransctionDescription();
 
                 FilePath = System.IO.Path.GetFullPath(MarketStatsSelectFile.PostedFile.FileName);
-                FileName = System.IO.Path.GetFileName(FilePath);
+                FileName = System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(FilePath), ".csv");
                 hdfname.Value = FileName;
                 
                 string SaveCSV = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
@@ -124,6 +124,9 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
         }
         catch (Exception ex)
         {
+            if (FIICXCSV != null && FIICXCSV.Exists) FIICXCSV.Delete();
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
         }
     }
 

@@ -18,12 +18,12 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
     DataTable dt1 = new DataTable();
     DBEngine oDBEngine = new DBEngine("");
     private FileInfo FIICXCSV;
-    private static string path;
-    private static string path1;
-    private static string FileName;
-    private static string s;
-    private static string time;
-    private static string cannotParse;
+    private string path;
+    private string path1;
+    private string FileName;
+    private string s;
+    private string time;
+    private string cannotParse;
     protected void Page_PreInit(object sender, EventArgs e)
     {
         if (!IsPostBack)
@@ -56,7 +56,7 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
                 TransctionDescription td = new TransctionDescription();
 
                 string FilePath = System.IO.Path.GetFullPath(MCXSelectFile.PostedFile.FileName);
-                FileName = System.IO.Path.GetFileName(MCXSelectFile.PostedFile.FileName);
+                FileName = System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(MCXSelectFile.PostedFile.FileName), ".csv");
 
 
                 string SaveCSV = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
@@ -94,6 +94,9 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
         }
         catch (Exception ex)
         {
+            if (FIICXCSV != null && FIICXCSV.Exists) FIICXCSV.Delete();
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
         }
     }
 

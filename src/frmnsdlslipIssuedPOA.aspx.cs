@@ -26,7 +26,7 @@ public class management_frmnsdlslipIssuedPOA : System.Web.UI.Page
 
     const string SlipTypeCases = "case when DpSlipsIssued_SlipType=1 then 'Combined Instruction Slips' when DpSlipsIssued_SlipType=2 then 'Combined Instruction Slips (CM)' when DpSlipsIssued_SlipType=3 then 'Inter-Settlement' when DpSlipsIssued_SlipType=4 then 'Delivery out [CM-Payin]' when DpSlipsIssued_SlipType=5 then 'Delivery Out [CM Payout]' when DpSlipsIssued_SlipType=6 then 'Pool-To-Pool Transfers' when DpSlipsIssued_SlipType=7 then 'On Market' when DpSlipsIssued_SlipType=8 then 'Off Market' when DpSlipsIssued_SlipType=9 then 'Inter-Depository' when DpSlipsIssued_SlipType=10 then 'Pledge & Hypothecation'  when DpSlipsIssued_SlipType=11 then 'SLB Instructions' when DpSlipsIssued_SlipType=12 then 'Demat Request Forms' when DpSlipsIssued_SlipType=13 then 'Remat Request Forms'";
 
-    const string NsdlHolderNameCase = "case when 'NSDL'= 'CDSL' then (select CdslClients_FirstHolderName from Master_CdslClients where right(CdslClients_BOID,8)=DpSlipsIssued_BenID) when 'NSDL' = 'NSDL' then (select NsdlClients_BenFirstHolderName from Master_NsdlClients where NsdlClients_BenAccountID = DpSlipsIssued_BenID and NsdlClients_DPID = DpSlipsIssued_DPID) end ";
+    const string HolderNameCase = "case when '{0}'= 'CDSL' then (select CdslClients_FirstHolderName from Master_CdslClients where right(CdslClients_BOID,8)=DpSlipsIssued_BenID) when '{0}' = 'NSDL' then (select NsdlClients_BenFirstHolderName from Master_NsdlClients where NsdlClients_BenAccountID = DpSlipsIssued_BenID and NsdlClients_DPID = DpSlipsIssued_DPID) end ";
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
@@ -191,7 +191,7 @@ public class management_frmnsdlslipIssuedPOA : System.Web.UI.Page
                 if (e.Criteria != null)
                 {
                     filter = e.Criteria.ToString().Split(']')[1];
-                    BindFilteredGrid(segment, NsdlHolderNameCase + filter + " AND DpSlipsIssued_SlipType=99");
+                    BindFilteredGrid(segment, string.Format(HolderNameCase, segment) + filter + " AND DpSlipsIssued_SlipType=99");
                 }
                 e.Criteria = null;
             }
@@ -226,8 +226,8 @@ public class management_frmnsdlslipIssuedPOA : System.Web.UI.Page
             {
                 if (e.Criteria != null)
                 {
-                    filter = e.Criteria.ToString();
-                    BindFilteredGrid(segment, filter + "AND DpSlipsIssued_SlipType=99");
+                    filter = e.Criteria.ToString().Split(']')[1];
+                    BindFilteredGrid(segment, "(case when DpSlipsIssued_ForPOA='Y' then 'Yes' else 'No' end)" + filter + " AND DpSlipsIssued_SlipType=99");
                 }
                 e.Criteria = null;
             }

@@ -36,6 +36,8 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
     }
     protected void BtnGenerate_Click(object sender, EventArgs e)
     {
+        string newPath = "";
+        string samQ = "";
         try
         {
             DataTable dt = new DataTable();
@@ -50,19 +52,19 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
             hdnFileName.Value = filename.ToString();
             // A GUID name keeps two uploads with the same file name from overwriting each other.
             // The original name is used only in the header.
-            string storedName = Guid.NewGuid().ToString("N") + Path.GetExtension(filename);
-            string newPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + storedName);
+            string storedName = Guid.NewGuid().ToString("N") + ".csv";
+            newPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + storedName);
             OFDSelectFile.PostedFile.SaveAs(newPath);//save it
             FileInfo fi = new FileInfo(newPath);
-            string samQ = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], storedName);
+            samQ = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], storedName);
             // The procedure reads the file from the SaveCSVsql location passed as @FilePath, so
             // the copy must finish before the procedure runs. An existing file there is
             // overwritten.
             System.IO.File.Copy(newPath, samQ, true);
             System.IO.File.AppendAllText(samQ, "");
-            string Seg = Session["userlastsegment"].ToString();
+            string Seg = Convert.ToString(Session["userlastsegment"]);
 
-            string exseg = Session["usersegid"].ToString().Trim();
+            string exseg = Convert.ToString(Session["usersegid"]).Trim();
             hdnPath.Value = samQ;
             
             importstatus.Text = "";
@@ -148,6 +150,11 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
         {
             importstatus.Text = exz.Message.ToString() + "<br>";
             importstatus.Text += "Error Generating. Please try again";
+        }
+        finally
+        {
+            if (File.Exists(newPath)) File.Delete(newPath);
+            if (File.Exists(samQ)) File.Delete(samQ);
         }
     }
 }

@@ -100,15 +100,22 @@ public class JobTests
     }
 
     [Fact]
-    public void ImportsRefuseABlankFile()
+    public void ImportsRefuseABlankFileAndReportFailures()
     {
+        string name = $"bad{Random.Shared.Next()}.csv";
         var site = Site.SignedIn(out _);
         site.Get("frm_MCEXContracts.aspx");
         site.Post("frm_MCEXContracts.aspx", Form("BtnSave", "Import"), ("MCXSelectFile", "", ""));
         Assert.Equal("Selected File Cannot Be Blank!", site.Alert());
+        site.Post("frm_MCEXContracts.aspx", Form("BtnSave", "Import"), ("MCXSelectFile", name, "ContractCode,Symbol,LotSize\nFUT1,GOLD,many\n"));
+        Assert.StartsWith("invalid input syntax for type integer", site.Alert());
+        Assert.False(File.Exists("/tmp/crm-sqlfiles/" + name));
         site.Get("frm_ACEClosingRates.aspx");
         site.Post("frm_ACEClosingRates.aspx", Form("BtnSave", "Import"), ("MarketStatsSelectFile", "", ""));
         Assert.Equal("Selected File Cannot Be Blank!", site.Alert());
+        site.Post("frm_ACEClosingRates.aspx", Form("BtnSave", "Import"), ("MarketStatsSelectFile", name, "Date,Symbol,ClosePrice\n2026-12-11,GOLD,many\n"));
+        Assert.StartsWith("invalid input syntax for type numeric", site.Alert());
+        Assert.False(File.Exists("/tmp/crm-sqlfiles/" + name));
     }
 
     const string OrbisHeader = "ClientCode,Symbol,Expiry,BuySell,Quantity,Price\n";
@@ -198,7 +205,7 @@ public class JobTests
         string withFilterRow = site.Html;
         Assert.Contains("name=\"gridStcokIssue$Filter7\"", withFilterRow);
         var filters = new (string Value, bool A, bool B)[] { ($"A{slip}", true, false), ("poa", true, true), ($"holder{slip}b", false, true),
-            ((slip + 120).ToString(), false, true), ((slip + 50).ToString(), true, false), ("2", false, true), ("Y", true, false), ("16 Feb 2026", false, true) };
+            ((slip + 120).ToString(), false, true), ((slip + 50).ToString(), true, false), ("2", false, true), ("Yes", true, false), ("16 Feb 2026", false, true) };
         for (int column = 0; column < filters.Length; column++)
         {
             site.Html = withFilterRow;
@@ -208,6 +215,12 @@ public class JobTests
         site.Post("frmnsdlslipIssuedPOA.aspx?type=NSDL", Callback("All"));
         Assert.Contains($"<td>A{slip}</td>", site.Html);
         Assert.Contains($"<td>B{slip}</td>", site.Html);
+        Db.Run($"insert into tbl_master_companyDp values ('C{dp}', 'CDSL'); insert into Master_CdslClients values ('12010900{slip:D8}', 'Cdsl{slip}');"
+            + $"insert into Trans_DpSlipsIssued (DpSlipsIssued_DPID, DpSlipsIssued_BenID, DpSlipsIssued_SlipType) values ('C{dp}', '{slip:D8}', 99)");
+        site.Get("frmnsdlslipIssuedPOA.aspx?type=CDSL");
+        site.Post("frmnsdlslipIssuedPOA.aspx?type=CDSL", Callback("s"));
+        site.Post("frmnsdlslipIssuedPOA.aspx?type=CDSL", Form("__EVENTTARGET", "gridStcokIssue", "__EVENTARGUMENT", "filter2", "gridStcokIssue$Filter2", $"cdsl{slip}"));
+        Assert.Contains($"<td>{slip:D8}</td>", site.Html);
     }
 
     // A lead with two addresses and three offered products (a CF product, an insurance product, none) under a phone call and a sales visit.
@@ -218,9 +231,9 @@ public class JobTests
         Db.Run($"insert into tbl_master_lead (cnt_internalid) values ('{lead}'); insert into tbl_master_calldispositions values ({n}, 'Interested');"
             + $"insert into tbl_trans_phonecall values ({n}, {n}, null, null, '{lead}', {n}); insert into tbl_trans_Activies values ({n});"
             + $"insert into tbl_master_SalesVisitOutCome values ({n}, 'Visited'); insert into tbl_trans_salesVisit values ({n}, {n}, null, null, '{lead}', {n});"
-            + $"insert into tbl_master_address (add_cntId, add_address1) values ('{lead}', '12 MG Road'), ('{lead}', '4 Park Street');"
+            + $"insert into tbl_master_address (add_cntId, add_address1) values ('{lead}', '12 O''Hara Road'), ('{lead}', '4 Park Street');"
             + $"insert into tbl_master_CFProducts values ('HLO{n}', 'Home Loan {n}'); insert into tbl_master_products values ('INS{n}', 'Life Cover {n}');"
-            + $"insert into tbl_master_productsDetails values ('INS{n}', 'IR{n}'); insert into tbl_master_insurerName values ('IR{n}', 'Insurer {n}');"
+            + $"insert into tbl_master_productsDetails values ('INS{n}', 'IR{n}'); insert into tbl_master_insurerName values ('IR{n}', 'Insurer''s {n}');"
             + "insert into tbl_trans_offeredProduct (ofp_leadId, ofp_activityId, ofp_productTypeId, ofp_probableAmount, ofp_productId) values "
             + $"('{lead}', {n}, 'Loan', 500000, 'HLO{n}'), ('{lead}', {n}, 'Insurance', 25000.5, 'INS{n}'), ('{lead}', {n}, 'Other', 100, null)");
         return (lead, n);
@@ -239,11 +252,11 @@ public class JobTests
         Assert.Contains($"Life Cover {n}", site.Html);
         Assert.Contains("window.parent.FillValues(3)", site.Html);
         var ids = Db.Rows($"select add_id from tbl_master_address where add_cntId = '{lead}' order by add_id");
-        Assert.Contains($"saveAddressString('12 MG Road@@@@{ids[0]}||4 Park Street@@@@{ids[1]}||')", site.Html);
+        Assert.Contains($"saveAddressString('12 O\\u0027Hara Road@@@@{ids[0]}||4 Park Street@@@@{ids[1]}||')", site.Html);
         string page = site.Html;
         string insurance = Db.Rows($"select ofp_id from tbl_trans_offeredProduct where ofp_productId = 'INS{n}'").Single();
         site.Post("frmProductDetails.aspx", Form("btnUpdateProd", "Update", CheckBoxOf(page, $"Life Cover {n}"), "on"));
-        Assert.Contains($"CallDhtlForms('UPDATE','id={insurance}&ProductType=Insurance&ProductAmount=25000.50&prod=Life Cover {n}&Comp=Insurer {n}&CompID=IR{n}&PID=INS{n}')", site.Html);
+        Assert.Contains($"CallDhtlForms('UPDATE','id={insurance}&ProductType=Insurance&ProductAmount=25000.50&prod=Life Cover {n}&Comp=Insurer\\u0027s {n}&CompID=IR{n}&PID=INS{n}')", site.Html);
         site.Html = page;
         site.Post("frmProductDetails.aspx", Form("btnDelete", "Delete", CheckBoxOf(page, $"Home Loan {n}"), "on"));
         Assert.Equal(new[] { "Insurance", "Other" }, Db.Rows($"select ofp_productTypeId from tbl_trans_offeredProduct where ofp_leadId = '{lead}' order by 1"));
@@ -258,7 +271,7 @@ public class JobTests
         var site = Site.SignedIn(out _, "&SalesVisitID=" + n);
         site.Get("frmProductDetails.aspx");
         Assert.Contains($"Life Cover {n}", site.Html);
-        Assert.Contains("saveAddressString123('12 MG Road@@@@", site.Html);
+        Assert.Contains("saveAddressString123('12 O\\u0027Hara Road@@@@", site.Html);
         string page = site.Html;
         site.Post("frmProductDetails.aspx", Form("btnUpdateProd", "Update"));
         Assert.Equal("Choose One Product For Update", site.Alert());
@@ -275,5 +288,6 @@ public class JobTests
         foreach (var page in new[] { "frmImportNsdlCalendar.aspx", "frm_MCEXContracts.aspx", "frm_ACEClosingRates.aspx", "management_Reco_OrbisTrades.aspx", "frmnsdlslipIssuedPOA.aspx?type=NSDL" })
             Assert.StartsWith("/signin.axd?ReturnUrl=", http.GetAsync(page).Result.Headers.Location!.ToString());
         Assert.Equal(HttpStatusCode.Forbidden, http.GetAsync("signin.axd?user=0").Result.StatusCode);
+        Assert.Contains("<script>SignOff();</script>", http.GetAsync("NselSpotDematTransactionImport.aspx").Result.Content.ReadAsStringAsync().Result);
     }
 }
