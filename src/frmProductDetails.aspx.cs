@@ -148,16 +148,17 @@ public partial class management_frmProductDetails : System.Web.UI.Page
                 }
                 script3 += "</script>";
                 script2 += "</script>";
+                str = HttpUtility.JavaScriptStringEncode(str);
                 if (Session["SalesVisitID"] != null)
                 {
-                    string script4 = "<script language='javascript'>saveAddressString('" + HttpUtility.JavaScriptStringEncode(str) + "')</script>";
+                    string script4 = "<script language='javascript'>saveAddressString('" + str + "')</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "scr", script4);
-                    string script5 = "<script language='javascript'>saveAddressString123('" + HttpUtility.JavaScriptStringEncode(str) + "')</script>";
+                    string script5 = "<script language='javascript'>saveAddressString123('" + str + "')</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "scr1", script5);
                 }
                 else
                 {
-                    string script1 = "<script language='javascript'>saveAddressString('" + HttpUtility.JavaScriptStringEncode(str) + "')</script>";
+                    string script1 = "<script language='javascript'>saveAddressString('" + str + "')</script>";
                     ClientScript.RegisterStartupScript(this.GetType(), "scr", script1);
                 }
             }
