@@ -52,14 +52,14 @@ public partial class management_frmProductDetails : System.Web.UI.Page
             if (DS.Tables[0].Rows.Count != 0)
             {
                 LeadId = DS.Tables[0].Rows[0]["phc_leadcotactId"].ToString();
-                Session["LeadId"] = LeadId.ToString();
+                Session["LeadId"] = LeadId;
 
                 Activityid = DS.Tables[0].Rows[0]["phc_activityId"].ToString();
                 FillProductDetails(LeadId, Activityid);
 
             }
 
-            DataSet DS1 = new DataSet();
+            DataSet DS1;
             string strval = LeadId.Substring(0, 2);
             if (strval == "LD")
             {
@@ -79,8 +79,8 @@ public partial class management_frmProductDetails : System.Web.UI.Page
                 {
                     if (Rating != "")
                     {
-                        string[,] strDpName = oDBEngine.GetFieldValue("tbl_master_LeadRating", "rat_LeadRating", " rat_id='" + SqlText(Rating) + "'", 1);
-                        if (strDpName[0, 0] != "n")
+                        string[,] strLeadRating = oDBEngine.GetFieldValue("tbl_master_LeadRating", "rat_LeadRating", " rat_id='" + SqlText(Rating) + "'", 1);
+                        if (strLeadRating[0, 0] != "n")
                         {
                             Session["mode"] = Rating;
                         }
@@ -100,32 +100,30 @@ public partial class management_frmProductDetails : System.Web.UI.Page
                     dOB = "";
 
 
-                string Utility = DS1.Tables[0].Rows[0]["cnt_profession"].ToString();
+                string Profession = DS1.Tables[0].Rows[0]["cnt_profession"].ToString();
 
-                if (Utility != "")
+                if (Profession != "")
                 {
-                    string[,] strUtility = oDBEngine.GetFieldValue("tbl_master_profession", "pro_professionName", "pro_id=" + Utility, 1);
+                    string[,] strProfession = oDBEngine.GetFieldValue("tbl_master_profession", "pro_professionName", "pro_id=" + Profession, 1);
                 }
 
                 if (dOB != "")
                 {
-                    int bar = dOB.LastIndexOf('/');
-                    string year = dOB.Substring(bar + 1, 4);
-                    int top = Convert.ToInt32(year);
-                    int jj = Convert.ToInt32(oDBEngine.GetDate().Year.ToString());
+                    int lastSlash = dOB.LastIndexOf('/');
+                    string year = dOB.Substring(lastSlash + 1, 4);
+                    int birthYear = Convert.ToInt32(year);
+                    int currentYear = oDBEngine.GetDate().Year;
 
                 }
             }
 
-            DataSet DataAdd = new DataSet();
-            DataAdd = oDBEngine.PopulateData("*", "tbl_master_phonefax", "phf_cntId='" + SqlText(LeadId) + "'");
+            DataSet DataAdd = oDBEngine.PopulateData("*", "tbl_master_phonefax", "phf_cntId='" + SqlText(LeadId) + "'");
 
             DataAdd = oDBEngine.PopulateData("*", "tbl_master_email", "eml_cntId='" + SqlText(LeadId) + "'");
 
 
-            DataSet DataAdd1 = new DataSet();
             String str = "";
-            DataAdd1 = oDBEngine.PopulateData("*", "tbl_master_address", "add_cntId='" + SqlText(LeadId) + "'");
+            DataSet DataAdd1 = oDBEngine.PopulateData("*", "tbl_master_address", "add_cntId='" + SqlText(LeadId) + "'");
             if (DataAdd1.Tables[0].Rows.Count != 0)
             {
                 string script2 = "";
@@ -206,14 +204,12 @@ public partial class management_frmProductDetails : System.Web.UI.Page
             {
                 for (int i = 0; i <= DT.Rows.Count - 1; i++)
                 {
-                    DataRow myDataRow;
-                    myDataRow = myDataTable.NewRow();
+                    DataRow myDataRow = myDataTable.NewRow();
                     myDataRow["Product Type"] = DT.Rows[i]["Id"];
 
                     myDataRow["Product Amount"] = DT.Rows[i]["Amt"];
 
-                    string strpdtId = "";
-                    strpdtId = DT.Rows[i]["Prodid"].ToString();
+                    string strpdtId = DT.Rows[i]["Prodid"].ToString();
                     if (strpdtId.Length > 1)
                     {
                         DataTable productName = null;
@@ -315,7 +311,6 @@ public partial class management_frmProductDetails : System.Web.UI.Page
             if (count == 0)
             {
                 ClientScript.RegisterStartupScript(this.GetType(), "Jscript", "<script>alert('Choose One Product For Update')</script>");
-                count = 0;
                 return;
             }
         }
@@ -345,7 +340,6 @@ public partial class management_frmProductDetails : System.Web.UI.Page
             if (i == 0)
             {
                 ClientScript.RegisterStartupScript(this.GetType(), "Jscript", "<script>alert('Choose At Least One Product For Delete')</script>");
-                i = 0;
             }
 
             if (Session["SalesVisitID"] != null)
@@ -368,10 +362,8 @@ public partial class management_frmProductDetails : System.Web.UI.Page
     {
         if (e.Row.RowType == DataControlRowType.DataRow)
         {
-            CheckBox chkProd = new CheckBox();
-            chkProd = (CheckBox)e.Row.FindControl("chkProd");
-            Label lblProdId = new Label();
-            lblProdId = (Label)e.Row.FindControl("lblProdId");
+            CheckBox chkProd = (CheckBox)e.Row.FindControl("chkProd");
+            Label lblProdId = (Label)e.Row.FindControl("lblProdId");
             chkProd.Attributes.Add("onclick", "javascript:chkclicked(this,'" + lblProdId.Text + "');");
         }
     }
