@@ -92,17 +92,13 @@ public partial class management_frmImportNsdlCalendar : System.Web.UI.Page
 
     protected void ImportFile(string filePath)
     {
-        string dtt;
-        dtt = txtstartDate.Text;
-        string[] sdtt = dtt.Split('-');
+        string[] startParts = txtstartDate.Text.Split('-');
        
-        string fdate = sdtt[1] + "-" + sdtt[0] + "-" + sdtt[2];
+        string fdate = startParts[1] + "-" + startParts[0] + "-" + startParts[2];
        
 
-        string dttt;
-        dttt = txtendDate.Text;
-        string[] sdttt = dttt.Split('-');
-        string tdate = sdttt[1] + "-" + sdttt[0] + "-" + sdttt[2];
+        string[] endParts = txtendDate.Text.Split('-');
+        string tdate = endParts[1] + "-" + endParts[0] + "-" + endParts[2];
 
         strCon = ConfigurationManager.ConnectionStrings["crmConnectionString"].ToString();
         con = new SqlConnection(strCon);
