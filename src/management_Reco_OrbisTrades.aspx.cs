@@ -20,8 +20,8 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
         // The access check runs only on the first request, not on postbacks.
         if(!IsPostBack)
         {
-            string stringwindowname=System.Web.HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(stringwindowname);
+            string strUrl=System.Web.HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(strUrl);
         }
         
     }
@@ -37,11 +37,11 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
     protected void BtnGenerate_Click(object sender, EventArgs e)
     {
         string newPath = "";
-        string samQ = "";
+        string sqlFilePath = "";
         try
         {
             DataTable dt = new DataTable();
-            DataTable getdt = new DataTable();
+            DataTable companydt = new DataTable();
             DataTable crpdt = new DataTable();
             DataTable userdt = new DataTable();
             string path = "";
@@ -49,30 +49,30 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
             string FullPath = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
             string date = oDBEngine.GetDate(113).ToString();
             string filename = Path.GetFileName(OFDSelectFile.PostedFile.FileName);
-            hdnFileName.Value = filename.ToString();
+            hdnFileName.Value = filename;
             // A GUID name keeps two uploads with the same file name from overwriting each other.
             // The original name is used only in the header.
             string storedName = Guid.NewGuid().ToString("N") + ".csv";
             newPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + storedName);
             OFDSelectFile.PostedFile.SaveAs(newPath);//save it
             FileInfo fi = new FileInfo(newPath);
-            samQ = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], storedName);
+            sqlFilePath = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], storedName);
             // The procedure reads the file from the SaveCSVsql location passed as @FilePath, so
             // the copy must finish before the procedure runs. An existing file there is
             // overwritten.
-            System.IO.File.Copy(newPath, samQ, true);
-            System.IO.File.AppendAllText(samQ, "");
+            System.IO.File.Copy(newPath, sqlFilePath, true);
+            System.IO.File.AppendAllText(sqlFilePath, "");
             string Seg = Convert.ToString(Session["userlastsegment"]);
 
             string exseg = Convert.ToString(Session["usersegid"]).Trim();
-            hdnPath.Value = samQ;
+            hdnPath.Value = sqlFilePath;
             
             importstatus.Text = "";
             if (Session["userid"] != null)
             {
                 // Single quotes are doubled because these session values are concatenated into the
                 // filter text.
-                getdt = oDBEngine.GetDataTable("tbl_master_company", "cmp_Name", " cmp_internalId='" + Session["LastCompany"].ToString().Replace("'", "''") + "'");
+                companydt = oDBEngine.GetDataTable("tbl_master_company", "cmp_Name", " cmp_internalId='" + Session["LastCompany"].ToString().Replace("'", "''") + "'");
                 userdt = oDBEngine.GetDataTable("tbl_master_user", "user_name", " user_id='" + Session["userid"].ToString().Replace("'", "''") + "'");                
                 // Rows[0] throws when no user row matches. The same holds for the company lookup
                 // used in Header[3].
@@ -88,7 +88,7 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
                 Header[0] = "Download On: " + DwnDateTime;
                 Header[1] = Title;
                 Header[2] = "File Selected : " + filename;
-                Header[3] = getdt.Rows[0][0].ToString();
+                Header[3] = companydt.Rows[0][0].ToString();
 
                 
                 DataSet ds = new DataSet();
@@ -96,7 +96,7 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
                 {
                     using (SqlDataAdapter sda = new SqlDataAdapter("Import_Orbis_NSEFO", conn))
                     {
-                        sda.SelectCommand.Parameters.AddWithValue("@FilePath", samQ.ToString().Trim());
+                        sda.SelectCommand.Parameters.AddWithValue("@FilePath", sqlFilePath.Trim());
                         sda.SelectCommand.Parameters.AddWithValue("@ModifyUser", Session["userid"].ToString());
                         sda.SelectCommand.Parameters.AddWithValue("@ExcSegmt", exseg);
                         sda.SelectCommand.Parameters.AddWithValue("@CompanyID", Session["LastCompany"].ToString());
@@ -112,18 +112,17 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
                         sda.Fill(ds);
                         dt = ds.Tables[0];
                         //export
-                        DataTable getdata = new DataTable();
-                        getdata = dt.Copy();
+                        DataTable getdata = dt.Copy();
                         getdata.AcceptChanges();
                         ///delete csv file
                         if (File.Exists(newPath))
                         {
                             File.Delete(newPath);
                         }
-                        if (File.Exists(samQ))
+                        if (File.Exists(sqlFilePath))
                         {
 
-                            File.Delete(samQ);
+                            File.Delete(sqlFilePath);
                         }
                         BusinessLogicLayer.GenericExcelExport ObjExcel = new BusinessLogicLayer.GenericExcelExport();
 
@@ -146,15 +145,15 @@ public partial class management_Reco_OrbisTrades : System.Web.UI.Page
                 }
             }
     }
-        catch (Exception exz)
+        catch (Exception ex)
         {
-            importstatus.Text = exz.Message.ToString() + "<br>";
+            importstatus.Text = ex.Message + "<br>";
             importstatus.Text += "Error Generating. Please try again";
         }
         finally
         {
             if (File.Exists(newPath)) File.Delete(newPath);
-            if (File.Exists(samQ)) File.Delete(samQ);
+            if (File.Exists(sqlFilePath)) File.Delete(sqlFilePath);
         }
     }
 }
