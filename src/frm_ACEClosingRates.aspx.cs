@@ -23,7 +23,7 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
     System.Data.DataTable dt1 = new System.Data.DataTable();
     String FilePath = "";
     DBEngine oDBEngine = new DBEngine("");
-    private System.IO.FileInfo FIICXCSV;
+    private System.IO.FileInfo savedCsv;
     private string TableName;
     private string t1 ;
     private System.IO.FileInfo securitytxt;
@@ -84,7 +84,6 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
 
 
 
-                TransctionDescription td = new TransctionDescription();
 
                 FilePath = System.IO.Path.GetFullPath(MarketStatsSelectFile.PostedFile.FileName);
                 FileName = System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(FilePath), ".csv");
@@ -95,16 +94,15 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
                 MarketStatsSelectFile.PostedFile.SaveAs(SaveCSV);
                 path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
-                FIICXCSV = new System.IO.FileInfo(SaveCSV);
+                savedCsv = new System.IO.FileInfo(SaveCSV);
                 System.IO.File.Copy(SaveCSV, path, true);
                 ClearArray();
-                DBEngine dd = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
                 InputName[0] = "Module"; InputName[2] = "ModifyUser"; InputName[1] = "FilePath";
                 InputType[0] = "V"; InputType[2] = "I"; InputType[1] = "V";
-                InputValue[0] = "InsertMarketStats"; InputValue[2] = Session["userid"].ToString(); InputValue[1] = path.ToString().Trim();
+                InputValue[0] = "InsertMarketStats"; InputValue[2] = Session["userid"].ToString(); InputValue[1] = path.Trim();
 
-                int m = SQLProcedures.SelectProcedureArr("[SP_INSUP_ACEClosingRates]", InputName, InputType, InputValue);
+                SQLProcedures.SelectProcedureArr("[SP_INSUP_ACEClosingRates]", InputName, InputType, InputValue);
 
                 if (System.IO.File.Exists(SaveCSV))
                 {
@@ -124,7 +122,7 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            if (FIICXCSV != null && FIICXCSV.Exists) FIICXCSV.Delete();
+            if (savedCsv != null && savedCsv.Exists) savedCsv.Delete();
             if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
             Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
         }
@@ -155,7 +153,6 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
 
 
 
-            TransctionDescription td = new TransctionDescription();
 
             FileName = System.IO.Path.GetFileName(hdfname.Value);
 
@@ -164,16 +161,15 @@ public partial class management_frm_ACEClosingRates : System.Web.UI.Page
             MarketStatsSelectFile.PostedFile.SaveAs(SaveCSV);
             path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
-            FIICXCSV = new System.IO.FileInfo(SaveCSV);
+            savedCsv = new System.IO.FileInfo(SaveCSV);
             System.IO.File.Copy(SaveCSV, path, true);
             ClearArray();
-            DBEngine dd = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
             InputName[0] = "Module"; InputName[2] = "ModifyUser"; InputName[1] = "FilePath";
             InputType[0] = "V"; InputType[2] = "I"; InputType[1] = "V";
-            InputValue[0] = "InsertMarketStats"; InputValue[2] = Session["userid"].ToString(); InputValue[1] = path.ToString().Trim();
+            InputValue[0] = "InsertMarketStats"; InputValue[2] = Session["userid"].ToString(); InputValue[1] = path.Trim();
 
-            int m = SQLProcedures.SelectProcedureArr("SP_INSUP_ACEClosingRates", InputName, InputType, InputValue);
+            SQLProcedures.SelectProcedureArr("SP_INSUP_ACEClosingRates", InputName, InputType, InputValue);
             trYesNo.Visible = false;
             Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>"); 
         }

@@ -17,7 +17,7 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
     public string[] InputValue1 = new string[20];
     DataTable dt1 = new DataTable();
     DBEngine oDBEngine = new DBEngine("");
-    private FileInfo FIICXCSV;
+    private FileInfo savedCsv;
     private string path;
     private string path1;
     private string FileName;
@@ -53,7 +53,6 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
                 s = string.Empty;
                 time = string.Empty;
                 cannotParse = string.Empty;
-                TransctionDescription td = new TransctionDescription();
 
                 string FilePath = System.IO.Path.GetFullPath(MCXSelectFile.PostedFile.FileName);
                 FileName = System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(MCXSelectFile.PostedFile.FileName), ".csv");
@@ -65,16 +64,15 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
 
                 path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
-                FIICXCSV = new System.IO.FileInfo(SaveCSV);
+                savedCsv = new System.IO.FileInfo(SaveCSV);
                 System.IO.File.Copy(SaveCSV, path, true);
                 ClearArray();
-                DBEngine dd = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
                 InputName[0] = "Module"; InputName[1] = "FilePath"; InputName[2] = "ModifyUser";
                 InputType[0] = "V"; InputType[1] = "V"; InputType[2] = "I";
-                InputValue[0] = "InsertNSELContracts"; InputValue[1] = path.ToString().Trim(); InputValue[2] = Session["userid"].ToString();
+                InputValue[0] = "InsertNSELContracts"; InputValue[1] = path.Trim(); InputValue[2] = Session["userid"].ToString();
                                 
-                int m = SQLProcedures.SelectProcedureArr("[SP_INSUP_NSELContractsCSV]", InputName, InputType, InputValue);
+                SQLProcedures.SelectProcedureArr("[SP_INSUP_NSELContractsCSV]", InputName, InputType, InputValue);
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>");
 
                 if (System.IO.File.Exists(SaveCSV))
@@ -94,7 +92,7 @@ public partial class frm_MCEXContracts : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            if (FIICXCSV != null && FIICXCSV.Exists) FIICXCSV.Delete();
+            if (savedCsv != null && savedCsv.Exists) savedCsv.Delete();
             if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
             Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
         }
