@@ -55,21 +55,21 @@ public partial class management_NselSpotDematTransactionImport : System.Web.UI.P
         {
             SqlCommand cmd = new SqlCommand();
             cmd.Connection = conn;
-            if (DdlFileType.SelectedItem.Value.ToString().Trim() == "NSDL-Trn")
+            if (DdlFileType.SelectedItem.Value.Trim() == "NSDL-Trn")
             {
                
                 cmd.CommandText = "[Import_NselSpotNsdlTrn]";
             }
-            if (DdlFileType.SelectedItem.Value.ToString().Trim() == "CDSL-DPC9")
+            if (DdlFileType.SelectedItem.Value.Trim() == "CDSL-DPC9")
             {
                
                 cmd.CommandText = "[Import_NselSpotCDSLDPC9]";
             }
             cmd.CommandType = CommandType.StoredProcedure;
 
-            cmd.Parameters.AddWithValue("@FilePath", FilePath.ToString().Trim());
-            cmd.Parameters.AddWithValue("@FileName", FileName.ToString().Trim());
-            cmd.Parameters.AddWithValue("@Accountid", txtAccName_hidden.Text.ToString().Trim());
+            cmd.Parameters.AddWithValue("@FilePath", FilePath.Trim());
+            cmd.Parameters.AddWithValue("@FileName", FileName.Trim());
+            cmd.Parameters.AddWithValue("@Accountid", txtAccName_hidden.Text.Trim());
             
            
             cmd.Parameters.AddWithValue("@CreatUser", Session["userid"].ToString().Trim());
@@ -103,7 +103,7 @@ public partial class management_NselSpotDematTransactionImport : System.Web.UI.P
             path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
             File.Copy(UploadPath, path, true);
           
-            Import(path.ToString(), FileName);
+            Import(path, FileName);
 
           
             if (System.IO.File.Exists(path))

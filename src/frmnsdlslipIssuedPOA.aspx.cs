@@ -32,8 +32,8 @@ public class management_frmnsdlslipIssuedPOA : System.Web.UI.Page
     {
         if (!IsPostBack)
         {
-            string s = HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(s);
+            string strUrl = HttpContext.Current.Request.Url.ToString();
+            oDBEngine.Call_CheckPageaccessebility(strUrl);
         }
     }
 
@@ -166,7 +166,7 @@ public class management_frmnsdlslipIssuedPOA : System.Web.UI.Page
         if (hdnSeg.Value != "")
         {
             string segment = hdnSeg.Value.Replace("'", "''");
-            string caption = e.Column.EditFormCaption.ToString();
+            string caption = e.Column.EditFormCaption;
 
             if (caption == "Account")
             {
